@@ -1,7 +1,3 @@
-using CommonLib.Request;
-using CommonLib.Response;
-using CommonLib.Event;
-using CommonLib.Media;
 using CommonLib;
 
 namespace DllArchivingControl
@@ -17,8 +13,8 @@ namespace DllArchivingControl
         /// </summary>
         public ISystemInputSink(CommonLib.IManager.BaseMan baseMan)
         {
-            m_nManType = MAN_TYPE.MAN_SYSTEM;
-            m_nDestManType = MAN_TYPE.MAN_ARCHIVING_CONTROL;
+            m_nManType = MAN_TYPE.SYSTEM;
+            m_nDestManType = MAN_TYPE.ARCHIVEING;
 
             m_BaseMan = baseMan;
         }
@@ -42,7 +38,7 @@ namespace DllArchivingControl
         /// </summary>
         public ISystemInput(CommonLib.IManager.BaseMan baseMan, MAN_TYPE nDestManType)
         {
-            m_nManType = MAN_TYPE.MAN_SYSTEM;
+            m_nManType = MAN_TYPE.SYSTEM;
             m_nDestManType = nDestManType;
             m_BaseMan = baseMan;
         }
