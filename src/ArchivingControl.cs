@@ -890,16 +890,16 @@ namespace DllArchivingControl
 
                 if(updateArcSchedule != null)
                 {     
+                    // 2. ObjectCenter로 부터 이전 Schedule UID에 해당하는 스케줄 정보를 얻어냄
+                    // The previous schedule is read before the new one overwrites it under the
+                    // same UID.
+                    originArcSchedule = this.FindArchivingScheduleFromUID(updateArcSchedule.m_nUID);
+
                     // 1. 수정된 스케줄을 GUI로부터 받아 ObjectCenter에 덮어쓰기
                     Unit newUpdateArcSchedule = updateArcSchedule;
-                    // The new schedule is stored before the old one is read back, so
-                    // originArcSchedule is found by the same UID after the overwrite.
                     this.m_ObjectCenter.AddUnit(ref newUpdateArcSchedule);
 
                     NVRUtil.OutputDebugString(NVRConst.DEBUG_LEVEL_MIN, this, "[ARC][Req_UpdateArchivingSchedule][Update Archiving Schedule] Schedule Name : " + updateArcSchedule.m_strName);
-
-                    // 2. ObjectCenter로 부터 이전 Schedule UID에 해당하는 스케줄 정보를 얻어냄
-                    originArcSchedule = this.FindArchivingScheduleFromUID(updateArcSchedule.m_nUID);
                     
                     // 3. 이전값 스케줄의 Task 리스트에 포함된 Task UID를 뒤져 현재 스케줄과 비교 후 Task가 없는 경우 해당 Task의 쓰레드 Abort처리
                     foreach (ArchivingTask originTask in originArcSchedule.m_ArchivingTaskList)

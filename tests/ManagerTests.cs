@@ -113,5 +113,26 @@ namespace DllArchivingControl.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ScheduleUpdateStartsAddedAndStopsRemovedTaskThreads()
+        {
+            Camera camera = AddCamera();
+            ArchivingTask kept = NewTask(1, DRIVE_INDEX.E), removed = NewTask(2, DRIVE_INDEX.F), added = NewTask(2, DRIVE_INDEX.G);
+            ArchivingSchedule schedule = AddSchedule(new[] { camera.m_nUID }, kept, removed);
+            Thread keptThread = Assert.Single(TaskThreads(kept.m_nUID));
+            Thread removedThread = Assert.Single(TaskThreads(removed.m_nUID));
+
+            ArchivingSchedule update = NewSchedule(new[] { camera.m_nUID }, kept, added);
+            update.m_nUID = schedule.m_nUID;
+            Assert.Equal(0, Send(REQ_TYPE.UPDATE_OBJECT, SUB_REQ_TYPE.UPDATE_ARCHIVING_INFO, update));
+
+            Assert.Empty(TaskThreads(removed.m_nUID));
+            Assert.True(removedThread.Join(5000));
+            Assert.Same(keptThread, Assert.Single(TaskThreads(kept.m_nUID)));
+            Assert.Single(TaskThreads(added.m_nUID));
+            string record = MakeFile("C", "rec", camera, "20261201", "added.rec", Encoding.ASCII.GetBytes("added"));
+            Assert.Equal(new[] { ArchivePath("G", camera, "20261201", "added.rec") }, Archive(added, camera, record).lstArchivedFilePath);
+        }
     }
 }
