@@ -21,7 +21,7 @@ namespace ArchiveFileLib
         /// <summary>
         /// The path of parts below the archive folder of a target disk.
         /// </summary>
-        public static string GetArchivePath(DRIVE_INDEX targetDisk, params string[] parts)
+        private static string GetArchivePath(DRIVE_INDEX targetDisk, params string[] parts)
         {
             string path = Path.Combine(Utility.ConvertDriveIndexToDiskName(targetDisk) + ":\\", ARCHIVE_FOLDER);
             foreach (string part in parts)
