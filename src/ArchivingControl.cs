@@ -71,7 +71,6 @@ namespace DllArchivingControl
             m_ISystem = new ISystemInput(this, MAN_TYPE.ARCHIVEING);
             m_lstInput.Add(m_ISystem);
 
-            this.beforeCheckDate = new DateTime();
             this.beforeCheckDate = DateTime.Now;
 
             this.m_ObjectCenter = new ObjectCenter();
@@ -85,14 +84,12 @@ namespace DllArchivingControl
             this.m_ArchivingWorkQueue = new Queue<RequestFileListObj>();
 
             // TIMER => FILELIST_REQUEST_TICK per 1 time Fire
-            TimerCallback timerDelegate = new TimerCallback(OnRequestFileListTimer);
             // The file-list timer fires every 3 seconds but does work only when the date has
             // changed.
-            this.m_RequestFileListTimer = new System.Threading.Timer(timerDelegate, null, FILELIST_REQUEST_TICK, FILELIST_REQUEST_TICK);
+            this.m_RequestFileListTimer = new System.Threading.Timer(OnRequestFileListTimer, null, FILELIST_REQUEST_TICK, FILELIST_REQUEST_TICK);
 
-            TimerCallback timerDelegate2 = new TimerCallback(OnOverWriteTimer);
             // Disk space is checked every minute.
-            this.m_OverWirteCheckTimer = new System.Threading.Timer(timerDelegate2, null, OVERWRITE_CHECK_TICK, OVERWRITE_CHECK_TICK);
+            this.m_OverWirteCheckTimer = new System.Threading.Timer(OnOverWriteTimer, null, OVERWRITE_CHECK_TICK, OVERWRITE_CHECK_TICK);
         }
 
 
@@ -799,8 +796,7 @@ namespace DllArchivingControl
                         {
                             foreach (ArchivingTask arcTask in arcSchedule.m_ArchivingTaskList)
                             {
-                                ArchivingTaskThread tmpArcTaskThread = null;
-                                tmpArcTaskThread = this.FindArchivingTaskThreadFromUID(arcTask.m_nUID);
+                                ArchivingTaskThread tmpArcTaskThread = this.FindArchivingTaskThreadFromUID(arcTask.m_nUID);
 
                                 // A thread is created only for a task UID with no thread yet, so
                                 // re-adding a schedule does not start duplicates.

@@ -18,8 +18,7 @@ namespace DllArchivingControl
 
         public List<Unit> ToList()
         {
-            List<Unit> lstUnit = m_lstUnit.Values.ToList();
-            return lstUnit;
+            return m_lstUnit.Values.ToList();
         }
 
         public Unit GetUnit(uint nUID)
