@@ -37,7 +37,7 @@ namespace DllArchivingControl
         IManInput m_ISystem;
 
         System.Threading.Timer m_RequestFileListTimer = null;
-        System.Threading.Timer m_OverWirteCheckTimer = null;
+        System.Threading.Timer m_OverWriteCheckTimer = null;
 
         DateTime beforeCheckDate;
 
@@ -89,7 +89,7 @@ namespace DllArchivingControl
             this.m_RequestFileListTimer = new System.Threading.Timer(OnRequestFileListTimer, null, FILELIST_REQUEST_TICK, FILELIST_REQUEST_TICK);
 
             // Disk space is checked every minute.
-            this.m_OverWirteCheckTimer = new System.Threading.Timer(OnOverWriteTimer, null, OVERWRITE_CHECK_TICK, OVERWRITE_CHECK_TICK);
+            this.m_OverWriteCheckTimer = new System.Threading.Timer(OnOverWriteTimer, null, OVERWRITE_CHECK_TICK, OVERWRITE_CHECK_TICK);
         }
 
 
@@ -196,8 +196,8 @@ namespace DllArchivingControl
                 }
 
                 // A forbidden disk blocks writing even when the task itself is unlocked.
-                int isForbiddenDisk = this.m_ForbiddenWriteDiskList.IndexOf(CommonUtil.Utility.ConvertDriveIndexToDiskName(arcTask.m_ArchivingTargetDisk) + ":\\");
-                if ((arcTask.m_IsCanWrite == true) && (isForbiddenDisk < 0))
+                int forbiddenDiskIndex = this.m_ForbiddenWriteDiskList.IndexOf(CommonUtil.Utility.ConvertDriveIndexToDiskName(arcTask.m_ArchivingTargetDisk) + ":\\");
+                if ((arcTask.m_IsCanWrite == true) && (forbiddenDiskIndex < 0))
                 {
                     // The queue is locked because Req_ReceiveFileListFromREC enqueues from another
                     // thread.
@@ -632,7 +632,7 @@ namespace DllArchivingControl
             return result;
         }
 
-        private int GetTotalPerodInScheduleFromPriority(ArchivingSchedule arcSchedule, uint priority)
+        private int GetTotalPeriodInScheduleFromPriority(ArchivingSchedule arcSchedule, uint priority)
         {
             int totalPeriod = 0;
             // Missing priorities in 1..priority add nothing to the total.
@@ -718,7 +718,7 @@ namespace DllArchivingControl
         {
             IManInputSink sink = base.GetInputSink(MAN_TYPE.ARCHIVEING);
 
-            int totalPeriod = this.GetTotalPerodInScheduleFromPriority(arcSchedule, arcTask.m_Priority);
+            int totalPeriod = this.GetTotalPeriodInScheduleFromPriority(arcSchedule, arcTask.m_Priority);
 
             // 우선순위에 등록되어있는 카메라 리스트 순환 후, 아카이빙 Server에게 파일리스트 조회 request 전송
             List<uint> uidList = arcSchedule.m_ArchivingCameraUIDList;
@@ -838,8 +838,8 @@ namespace DllArchivingControl
                 case SUB_REQ_TYPE.DISK_INFO:
                     for (int i = 0; i < ReqObj.m_lstData.Count; ++i)
                     {
-                        DiskInfo di = ReqObj.m_lstData[i] as DiskInfo;
-                        if (di == null)
+                        DiskInfo newDiskInfo = ReqObj.m_lstData[i] as DiskInfo;
+                        if (newDiskInfo == null)
                         {
                             continue;
                         }
@@ -847,11 +847,11 @@ namespace DllArchivingControl
                         // 현재 핫스왑 처리를 하지 않고 있음.
                         for (int j = 0; j < this.m_StorageServer.m_lstDiskInfo.Count; ++j)
                         {
-                            DiskInfo di2 = this.m_StorageServer.m_lstDiskInfo[j];
-                            if (di2.m_strName == di.m_strName)
+                            DiskInfo oldDiskInfo = this.m_StorageServer.m_lstDiskInfo[j];
+                            if (oldDiskInfo.m_strName == newDiskInfo.m_strName)
                             {
                                 this.m_StorageServer.m_lstDiskInfo.RemoveAt(j);
-                                this.m_StorageServer.m_lstDiskInfo.Insert(j, di);
+                                this.m_StorageServer.m_lstDiskInfo.Insert(j, newDiskInfo);
                                 break;
                             }
                         }

@@ -63,15 +63,15 @@ namespace DllArchivingControl
                 return;
             }
 
-            Unit oldlocation;
+            Unit oldUnit;
             try
             {
                 lock (m_lstUnit)
                 {
                     // Monitor locks are re-entrant, so GetUnit, DeleteUnit and AddUnit can take
                     // the same lock again on this thread without blocking.
-                    oldlocation = GetUnit(unit.m_nUID);
-                    if (oldlocation == null)
+                    oldUnit = GetUnit(unit.m_nUID);
+                    if (oldUnit == null)
                     {
                         AddUnit(ref unit);
                         return;
@@ -124,13 +124,13 @@ namespace DllArchivingControl
 
         public virtual void DeleteUnit(uint nUID)
         {
-            Unit oldLocation;
+            Unit oldUnit;
             try
             {
                 lock (m_lstUnit)
                 {
-                    oldLocation = this.GetUnit(nUID);
-                    if (oldLocation == null)
+                    oldUnit = this.GetUnit(nUID);
+                    if (oldUnit == null)
                     {
                         // Deleting an id that is not present does nothing.
                         return;
