@@ -886,12 +886,12 @@ namespace DllArchivingControl
 
                 if(updateArcSchedule != null)
                 {     
-                    // 2. ObjectCenter로 부터 이전 Schedule UID에 해당하는 스케줄 정보를 얻어냄
+                    // 1. ObjectCenter로 부터 이전 Schedule UID에 해당하는 스케줄 정보를 얻어냄
                     // The previous schedule is read before the new one overwrites it under the
                     // same UID.
                     originArcSchedule = this.FindArchivingScheduleFromUID(updateArcSchedule.m_nUID);
 
-                    // 1. 수정된 스케줄을 GUI로부터 받아 ObjectCenter에 덮어쓰기
+                    // 2. 수정된 스케줄을 GUI로부터 받아 ObjectCenter에 덮어쓰기
                     Unit newUpdateArcSchedule = updateArcSchedule;
                     this.m_ObjectCenter.AddUnit(ref newUpdateArcSchedule);
 
