@@ -1032,6 +1032,11 @@ namespace DllArchivingControl
                 if (delRecInfoObj != null)
                 {
                     ArchivingSchedule scheduleObj = this.FindArchivingScheduleFromCameraUID(delRecInfoObj.m_nCameraUID);
+                    if (scheduleObj == null)
+                    {
+                        // A camera in no schedule has no target disk to search.
+                        continue;
+                    }
 
                     // Every target disk of the camera's schedule is searched for that camera's
                     // records.

@@ -86,8 +86,10 @@ namespace DllArchivingControl.Tests
             MakeFile("F", "Archive", camera, "20261201", "a.rec", Video);
             string otherArchive = MakeFile("E", "Archive", other, "20261201", "a.rec", Video);
 
+            // The other camera is in no schedule, so there is no disk to search for it.
+            RecordDeleteInfo unscheduled = new RecordDeleteInfo { m_nCameraUID = other.m_nUID, m_byteCameraOID = other.m_byteCameraOID };
             RecordDeleteInfo info = new RecordDeleteInfo { m_nCameraUID = camera.m_nUID, m_byteCameraOID = camera.m_byteCameraOID };
-            Assert.Equal(0, Send(REQ_TYPE.RECORD_DELETE, info));
+            Assert.Equal(0, Send(REQ_TYPE.RECORD_DELETE, unscheduled, info));
 
             Assert.False(Directory.Exists(Path.Combine("E:\\", "Archive", Hex(camera))));
             Assert.False(Directory.Exists(Path.Combine("F:\\", "Archive", Hex(camera))));
