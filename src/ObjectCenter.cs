@@ -18,7 +18,10 @@ namespace DllArchivingControl
 
         public List<Unit> ToList()
         {
-            return m_lstUnit.Values.ToList();
+            lock (m_lstUnit)
+            {
+                return m_lstUnit.Values.ToList();
+            }
         }
 
         public Unit GetUnit(uint nUID)
