@@ -300,7 +300,15 @@ namespace DllArchivingControl
 
             List<Unit> unitList = this.m_ObjectCenter.GetUnits(typeof(ArchivingSchedule));
 
-            foreach (DiskInfo diskInfo in this.m_StorageServer.m_lstDiskInfo)
+            // A copy is taken under the lock, so a disk info update cannot change the list while it
+            // is walked.
+            List<DiskInfo> diskInfoList;
+            lock (this.m_StorageServer.m_lstDiskInfo)
+            {
+                diskInfoList = new List<DiskInfo>(this.m_StorageServer.m_lstDiskInfo);
+            }
+
+            foreach (DiskInfo diskInfo in diskInfoList)
             {
                 // CD-ROM drives and drives without a root directory are never checked or locked
                 // for space.
@@ -544,11 +552,14 @@ namespace DllArchivingControl
                 // The source drive is taken from the first path's letter; all files in the list
                 // are assumed to share it.
                 string srcDriveLetter = reqObj.lstRecFilePath[0].Substring(0, 1);
-                foreach (DiskInfo diskInfo in this.m_StorageServer.m_lstDiskInfo)
+                lock (this.m_StorageServer.m_lstDiskInfo)
                 {
-                    if (diskInfo.m_strName.Equals(srcDriveLetter + ":\\") && diskInfo.m_nDiskStatus == DISK_STATUS.CD)
+                    foreach (DiskInfo diskInfo in this.m_StorageServer.m_lstDiskInfo)
                     {
-                        return true;
+                        if (diskInfo.m_strName.Equals(srcDriveLetter + ":\\") && diskInfo.m_nDiskStatus == DISK_STATUS.CD)
+                        {
+                            return true;
+                        }
                     }
                 }
             }
@@ -845,14 +856,18 @@ namespace DllArchivingControl
                         }
 
                         // 현재 핫스왑 처리를 하지 않고 있음.
-                        for (int j = 0; j < this.m_StorageServer.m_lstDiskInfo.Count; ++j)
+                        // The list is locked because the overwrite timer and the task threads read it.
+                        lock (this.m_StorageServer.m_lstDiskInfo)
                         {
-                            DiskInfo oldDiskInfo = this.m_StorageServer.m_lstDiskInfo[j];
-                            if (oldDiskInfo.m_strName == newDiskInfo.m_strName)
+                            for (int j = 0; j < this.m_StorageServer.m_lstDiskInfo.Count; ++j)
                             {
-                                this.m_StorageServer.m_lstDiskInfo.RemoveAt(j);
-                                this.m_StorageServer.m_lstDiskInfo.Insert(j, newDiskInfo);
-                                break;
+                                DiskInfo oldDiskInfo = this.m_StorageServer.m_lstDiskInfo[j];
+                                if (oldDiskInfo.m_strName == newDiskInfo.m_strName)
+                                {
+                                    this.m_StorageServer.m_lstDiskInfo.RemoveAt(j);
+                                    this.m_StorageServer.m_lstDiskInfo.Insert(j, newDiskInfo);
+                                    break;
+                                }
                             }
                         }
                     }
