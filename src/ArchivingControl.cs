@@ -212,7 +212,13 @@ namespace DllArchivingControl
                             // An empty queue for a task doing overwrite work means that hand-off
                             // is done: the mark is cleared and the task one priority lower is
                             // unlocked.
-                            if (this.m_WorkingOverWriteTaskList.IndexOf((uint)taskUID) >= 0)
+                            bool isWorkingOverWrite;
+                            lock (this.m_WorkingOverWriteTaskList)
+                            {
+                                isWorkingOverWrite = this.m_WorkingOverWriteTaskList.IndexOf((uint)taskUID) >= 0;
+                            }
+
+                            if (isWorkingOverWrite)
                             {
                                 lock (this.m_WorkingOverWriteTaskList)
                                 {
