@@ -1029,6 +1029,12 @@ namespace DllArchivingControl
             foreach (RequestFileListObj reqObj in ReqObj.m_lstData)
             {
                 ArchivingTaskThread arcTaskThread = this.FindArchivingTaskThreadFromUID(reqObj.nTaskUID);
+                if (arcTaskThread == null)
+                {
+                    // The task was removed, so no thread is left to archive its list.
+                    continue;
+                }
+
                 // Each file list goes to the queue of the task named by its nTaskUID.
                 lock (arcTaskThread.m_TaskQueue)
                 {
